@@ -108,7 +108,7 @@ namespace BrileTra
             get
             {
                 Assembly dllAssembly = Assembly.GetCallingAssembly();
-                Uri path = new Uri(Path.GetDirectoryName(dllAssembly.CodeBase));
+                Uri path = new Uri(Path.GetDirectoryName(new Uri(dllAssembly.CodeBase).LocalPath));
 
                 return Path.Combine(path.LocalPath, dllAssembly.GetName().Name + ".dll.config");
             }

@@ -105,7 +105,7 @@ namespace BrileTra
         public static string GetSignoutUrl(HttpContext context, bool isback)
         {
             string url = context.Request.ApplicationPath.Length == 1 ? context.Request.Url.PathAndQuery : context.Request.Url.PathAndQuery.Replace(context.Request.ApplicationPath, "");
-            return GetSignoutUrl(context, url);
+            return GetSignoutUrl(context, isback ? url : "");
         }
 
         public static string GetSignoutUrl(HttpContext context, string url)

@@ -116,6 +116,7 @@ namespace BrileTra
                     UCenterApiSy = UCenter.UCenterApi;
                 }
                 UCenterApi.UCenter ser = new UCenterApi.UCenter();
+                ser.Url = UCenterUrlSy.TrimEnd('/') + "/handle/UCenter.asmx";
 
                 string myKey = UCenter.UCenterToken;
                 if (context.Request.Cookies["__access_token"] == null)
