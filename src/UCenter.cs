@@ -82,7 +82,7 @@ namespace BrileTra
         public static void SignOut(HttpContext context, bool isback)
         {
             HttpCookie my = context.Request.Cookies["__access_token"];
-            string url = context.Request.ApplicationPath.Length == 1 ? context.Request.Url.PathAndQuery : context.Request.Url.PathAndQuery.Replace(context.Request.ApplicationPath, "");
+            string url = context.Request.ApplicationPath.Length == 1 ? context.Request.Url.PathAndQuery : context.Request.Url.PathAndQuery.Substring(context.Request.ApplicationPath.Length);
             context.Response.Redirect((Common.IsNeiWang(Common.GetClientIp(context.Request)) ? UCenterApi_In : UCenterApi) + "?m=signout&t=" + UCenterToken + "&at=" + (my == null ? "" : my.Value) + (isback ? "&u=" + context.Server.UrlEncode(url) : ""));
         }
 
@@ -104,7 +104,7 @@ namespace BrileTra
 
         public static string GetSignoutUrl(HttpContext context, bool isback)
         {
-            string url = context.Request.ApplicationPath.Length == 1 ? context.Request.Url.PathAndQuery : context.Request.Url.PathAndQuery.Replace(context.Request.ApplicationPath, "");
+            string url = context.Request.ApplicationPath.Length == 1 ? context.Request.Url.PathAndQuery : context.Request.Url.PathAndQuery.Substring(context.Request.ApplicationPath.Length);
             return GetSignoutUrl(context, isback ? url : "");
         }
 

@@ -128,7 +128,7 @@ namespace BrileTra
 
                 UCenterApi.Result res = ser.GetLoginResult(myKey, aaa);
 
-                if (!res.IsLogin && aaa != "forcedLogin")
+                if (!res.IsLogin && (aaa != "forcedLogin" || DsSync.IsForcedLogin(context)))
                 {
                     string sr = context.Request.Url.PathAndQuery;
                     context.Response.Redirect(UCenterApiSy + "?m=g&t=" + UCenter.UCenterToken + "&islogin=" + (DsSync.IsForcedLogin(context) ? "0" : "1") + "&u=" + context.Server.UrlEncode(sr));

@@ -93,12 +93,8 @@ namespace BrileTra.Tests
                 Assert.Contains("access token: " + token, Body(res));
             }
             Assert.StartsWith(UCenter.UCenterApi + "?m=g", Location(Site + "Default.aspx", "unknown"));
-            using (HttpWebResponse res = Get(Site + "Default.aspx", "forcedLogin"))
-            {
-                Assert.Equal(HttpStatusCode.OK, res.StatusCode);
-                Match expires = Regex.Match(res.Headers["Set-Cookie"], "__access_token=;[^,]*expires=([^;]*)");
-                Assert.True(DateTime.Parse(expires.Groups[1].Value) < DateTime.Now);
-            }
+            // forcedLogin lets a page be seen unsigned only where the policy does not force the login
+            Assert.StartsWith(UCenter.UCenterApi + "?m=g&t=" + UCenter.UCenterToken + "&islogin=0", Location(Site + "Default.aspx", "forcedLogin"));
         }
 
         [Fact]
