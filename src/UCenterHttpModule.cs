@@ -31,8 +31,8 @@ namespace BrileTra
             {
                 return;
             }
-            string ra = context.Request.Url.ToString();
-            string fn = System.IO.Path.GetFileName(ra.Split('?')[0]).ToLower();
+            string url = context.Request.Url.ToString();
+            string fn = System.IO.Path.GetFileName(url.Split('?')[0]).ToLower();
             if (fn.IndexOf("syncapi") >= 0)
             {
                 if (context.Request["m"] == "g")
@@ -46,14 +46,14 @@ namespace BrileTra
                 }
                 else if (context.Request["m"] == "s")
                 {
-                    string aa = context.Request["at"];
+                    string accessToken = context.Request["at"];
                     HttpCookie cookie = context.Request.Cookies["__access_token"];
                     if (cookie == null)
                     {
                         cookie = new HttpCookie("__access_token");
                     }
                     cookie.Expires = DateTime.Now.AddHours(1);
-                    cookie.Value = aa;
+                    cookie.Value = accessToken;
                     context.Response.Cookies.Add(cookie);
                     string u = context.Server.UrlDecode(context.Request["u"]);
                     context.Response.Redirect(IsLocalUrl(u) ? u : "/");
@@ -96,12 +96,12 @@ namespace BrileTra
                 return;
             }
 
-            INorraliaSync DsSync;
+            INorraliaSync sync;
             string NorraliaSyncPath = Common.CurrentDllConfiguration.AppSettings.Settings["NorraliaSyncPath"].Value;
             string NorraliaSync = Common.CurrentDllConfiguration.AppSettings.Settings["NorraliaSync"].Value;
             Assembly NorraliaSyncAssembly = System.Reflection.Assembly.Load(NorraliaSyncPath);
-            DsSync = (INorraliaSync)NorraliaSyncAssembly.CreateInstance(NorraliaSync);
-            if (DsSync.IsAuthentication(context))
+            sync = (INorraliaSync)NorraliaSyncAssembly.CreateInstance(NorraliaSync);
+            if (sync.IsAuthentication(context))
             {
                 string UCenterUrlSy = "";
                 string UCenterApiSy = "";
@@ -115,25 +115,24 @@ namespace BrileTra
                     UCenterUrlSy = UCenter.UCenterUrl;
                     UCenterApiSy = UCenter.UCenterApi;
                 }
-                UCenterApi.UCenter ser = new UCenterApi.UCenter();
-                ser.Url = UCenterUrlSy.TrimEnd('/') + "/handle/UCenter.asmx";
+                UCenterApi.UCenter service = new UCenterApi.UCenter();
+                service.Url = UCenterUrlSy.TrimEnd('/') + "/handle/UCenter.asmx";
 
-                string myKey = UCenter.UCenterToken;
                 if (context.Request.Cookies["__access_token"] == null)
                 {
-                    string sr = context.Request.Url.PathAndQuery;
-                    context.Response.Redirect(UCenterApiSy + "?m=g&t=" + UCenter.UCenterToken + "&islogin=" + (DsSync.IsForcedLogin(context) ? "0" : "1") + "&u=" + context.Server.UrlEncode(sr));
+                    string url = context.Request.Url.PathAndQuery;
+                    context.Response.Redirect(UCenterApiSy + "?m=g&t=" + UCenter.UCenterToken + "&islogin=" + (sync.IsForcedLogin(context) ? "0" : "1") + "&u=" + context.Server.UrlEncode(url));
                 }
-                string aaa = context.Request.Cookies["__access_token"].Value;
+                string accessToken = context.Request.Cookies["__access_token"].Value;
 
-                UCenterApi.Result res = ser.GetLoginResult(myKey, aaa);
+                UCenterApi.Result res = service.GetLoginResult(UCenter.UCenterToken, accessToken);
 
-                if (!res.IsLogin && (aaa != "forcedLogin" || DsSync.IsForcedLogin(context)))
+                if (!res.IsLogin && (accessToken != "forcedLogin" || sync.IsForcedLogin(context)))
                 {
-                    string sr = context.Request.Url.PathAndQuery;
-                    context.Response.Redirect(UCenterApiSy + "?m=g&t=" + UCenter.UCenterToken + "&islogin=" + (DsSync.IsForcedLogin(context) ? "0" : "1") + "&u=" + context.Server.UrlEncode(sr));
+                    string url = context.Request.Url.PathAndQuery;
+                    context.Response.Redirect(UCenterApiSy + "?m=g&t=" + UCenter.UCenterToken + "&islogin=" + (sync.IsForcedLogin(context) ? "0" : "1") + "&u=" + context.Server.UrlEncode(url));
                 }
-                if (aaa == "forcedLogin")
+                if (accessToken == "forcedLogin")
                 {
                     HttpCookie cookie = context.Request.Cookies["__access_token"];
                     if (cookie == null)
@@ -145,7 +144,7 @@ namespace BrileTra
                     context.Response.Cookies.Add(cookie);
                 }
                 context.Response.AddHeader("P3P", "CP=\"NON DSP COR CURa ADMa DEVa TAIa PSAa PSDa IVAa IVDa CONa HISa TELa OTPa OUR UNRa IND UNI COM NAV INT DEM CNT PRE LOC\"");
-                DsSync.AfterAuthentication(context, res);
+                sync.AfterAuthentication(context, res);
             }
 
         }
