@@ -22,7 +22,7 @@ namespace BrileTra
         /// <returns>true如果需要验证</returns>
         public bool IsAuthentication(HttpContext context)
         {
-            string fileExtends = Path.GetExtension(context.Request.FilePath.ToString()).ToLower();
+            string fileExtends = Path.GetExtension(context.Request.FilePath).ToLower();
             if (fileExtends == ".aspx") return true;
             return false;
         }

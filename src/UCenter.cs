@@ -45,7 +45,7 @@ namespace BrileTra
         {
             get
             {
-                return UCenter.UCenterToken != "" ? true : false;
+                return UCenter.UCenterToken != "";
             }
         }
         /// <summary>
@@ -111,9 +111,7 @@ namespace BrileTra
         public static string GetSignoutUrl(HttpContext context, string url)
         {
             HttpCookie my = context.Request.Cookies["__access_token"];
-            string backurl;
-            backurl = (Common.IsNeiWang(Common.GetClientIp(context.Request)) ? UCenterApi_In : UCenterApi) + "?m=signout&t=" + UCenterToken + "&at=" + (my == null ? "" : my.Value) + "&u=" + context.Server.UrlEncode(url);
-            return backurl;
+            return (Common.IsNeiWang(Common.GetClientIp(context.Request)) ? UCenterApi_In : UCenterApi) + "?m=signout&t=" + UCenterToken + "&at=" + (my == null ? "" : my.Value) + "&u=" + context.Server.UrlEncode(url);
         }
 
 
